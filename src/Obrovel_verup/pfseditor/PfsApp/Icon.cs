@@ -529,7 +529,7 @@ namespace pfsicon
             }
 
             //count
-            XmlNodeList list = root.SelectNodes("y:Xaml", nsmgr);
+            XmlNodeList list = root.SelectNodes("Xaml | y:Xaml", nsmgr);
             if (list.Count > 0) {
                 m_xamlcode = new String[list.Count];
                 m_repeats = new String[list.Count];
