@@ -41,6 +41,8 @@ namespace pfsicon
 		}
 		public void PostCompile()
 		{
+			m_inputs.Clear();
+			m_outputs.Clear();
 			foreach (Display d in m_objects)
 			{
 				if (d is IOPort)
@@ -148,6 +150,8 @@ namespace pfsicon
 			ip.IOtype = IOtype;
 			ip.At((float)(x/100), (float)(y/100));
 			ip.Attribute = attrib;
+			AddObject(ip);
+			PostCompile();
 			return (ip);
 		}
 		void UpdateSize()

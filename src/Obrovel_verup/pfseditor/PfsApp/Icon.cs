@@ -678,6 +678,11 @@ namespace pfsicon
             m_curIconPhase.AddObject(obj);
         }
 
+        public void PostCompile()
+        {
+            m_curIconPhase.PostCompile();
+        }
+
         void LoadKBasePorts(XmlNode root)
         {
             foreach (XmlNode port in root.ChildNodes) {
