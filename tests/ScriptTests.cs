@@ -67,4 +67,23 @@ public class ScriptTests
         lib.SaveXml(file, true);
         Assert.Contains("<Port name=\"AUX\" type=\"1\" attrib=\"d\" x=\"0\" y=\"-0.2\" />", File.ReadAllText(file));
     }
+
+    [Fact]
+    public void EachPathKeepsItsOwnModifier()
+    {
+        PfsIcon lib = new PfsIcon();
+        Icon icon = new Icon(0);
+        ScriptPath path = new ScriptPath();
+        path.SetIcon(icon);
+        path.Begin();
+        path.Modifier(1);               // mirror x
+        path.Box(0.1f, 0.3f, 0.3f, -0.3f, 1, 12, 1);
+        path.Begin();
+        path.Modifier(2);               // mirror y only
+        path.Box(0.1f, 0.4f, 0.2f, 0.35f, 0, 0, 1);
+        path.End();
+        path.End();
+        Assert.Equal(new[] { -0.3f, 0.2f, 0.3f, -0.4f }, Lib.Field(icon));
+        Assert.Equal(System.Drawing.Color.FromArgb(255, 0, 0).ToArgb(), Lib.Draw(lib, icon, 0).GetPixel(28, 43).ToArgb());
+    }
 }

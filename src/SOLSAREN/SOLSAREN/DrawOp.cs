@@ -580,6 +580,11 @@ namespace pfsicon
         }
         public void Modifier(int code)
         {
+            if (m_curPath == null)
+            {
+                return;
+            }
+            m_curPath.m_modifier = code;
         }
         public void Center(float x, float y)
         {
