@@ -73,7 +73,7 @@ public class ExportTests
         Assert.Equal("-40", g.SelectSingleNode("metadata/port[@id='IN']/@x").Value);
         Assert.Equal("1", g.SelectSingleNode("metadata/port[@id='OUT']/@iotype").Value);
         Assert.Equal("black", g.SelectSingleNode("rect/@stroke").Value);
-        Assert.NotNull(g.SelectSingleNode("g/line"));
+        Assert.Equal("translate(0 10) ", g.SelectSingleNode("g[line]/@transform").Value);
         Assert.Equal("", lib.SaveSvgIcon(p1, false, new System.Collections.Generic.List<string> { "Pump.P1" }));
         Assert.StartsWith("<use id=\"n1:icon\" xlink:href=\"#icon.Pump.P1\" transform=\"translate(5 6) rotate(90)", lib.GenSvg(p1, 5, 6, new Rectangle(0, 0, 80, 80), true, 1, 1, 90, null, "n1"));
 

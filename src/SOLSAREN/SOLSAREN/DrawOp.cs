@@ -768,7 +768,7 @@ namespace pfsicon
             if (transform != null)
             {
                 string resultstring = "";
-                XmlNode translate = transform.SelectSingleNode("TransformGroup/TranslateTransform");
+                XmlNode translate = transform.SelectSingleNode("TransformGroup/TranslateTransform | TranslateTransform");
                 if (translate != null)
                 {
                     resultstring = resultstring + "translate(" + translate.Attributes["X"].Value
