@@ -670,7 +670,7 @@ namespace pfsicon
                     XmlNode node = m_icondoc.ImportNode(anode, true);
                     MarkNode(node, true);
                     system.ReplaceChild(node, node2);
-                    m_replaced.Add(fullname, node2);
+                    if (!m_replaced.ContainsKey(fullname)) m_replaced.Add(fullname, node2);
                 }
                 else
                     MergeNode(anode, node2);
@@ -702,13 +702,14 @@ namespace pfsicon
 
             string fullname = node.ParentNode.Attributes["name"].Value + "." + node.Attributes["name"].Value;
             XmlNode newnode = m_replaced[fullname];
+
+            // update user library
+            UpdateLibrary(oldnode, null, true);
+
             node.ParentNode.ReplaceChild(newnode, node);
 
             // reload icon
             SearchIcon(newnode).LoadXml(newnode);
-
-            // update user library
-            UpdateLibrary(oldnode, null, true);
         }
 
         public void UpdateLibrary(XmlNode node, string newname, bool delete)

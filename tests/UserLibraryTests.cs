@@ -50,4 +50,19 @@ public class UserLibraryTests
         Assert.Equal("EQP_Digger:Digger", lib.GetIconList(null, "Custom Equipment"));
         Assert.Equal("EQP_Digger:Digger", Lib.Load(Lib.KBase, 3, file).GetIconList(null, "Custom Equipment"));
     }
+
+    [Fact]
+    public void ReloadKeepsTheUsersIconAndUseDefaultOnItsIconNodeRestoresTheSystemOne()
+    {
+        string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "pfsicon-reload.xml");
+        File.WriteAllText(file, User);
+        PfsIcon lib = Lib.Load(Lib.KBase, 3, file);
+        lib.ReloadUserLibrary();
+        Assert.Contains("X1='1'", lib.SelectIcon("EQP_PUMP", "BLOCK").Xaml);
+        Assert.Equal("EQP_MINE:Mine", lib.GetIconList(null, "Custom Equipment"));
+
+        lib.UseDefault(lib.IconDoc.DocumentElement.SelectSingleNode("//*[@name='EQP_PUMP']").FirstChild);
+        Assert.Contains("<Ellipse", lib.SelectIcon("EQP_PUMP", "BLOCK").Xaml);
+        Assert.DoesNotContain("X1='1'", File.ReadAllText(file));
+    }
 }
