@@ -129,6 +129,7 @@ namespace pfsicon
             {
                 icontype = 3;
                 if (m_icondoc.DocumentElement.Attributes["version"] != null) m_version = "2";
+                else m_version = "1";
             }
             else if (m_icondoc.DocumentElement.Attributes["ABE"] != null)
             {
@@ -426,7 +427,7 @@ namespace pfsicon
                 {
                     if (icon.m_bDefault)
                         icon.m_bDefault = false;
-                    else if (string.Compare(icon.m_sIconName, iconname, true) == 0)
+                    if (string.Compare(icon.m_sIconName, iconname, true) == 0)
                         icon.m_bDefault = true;
                 }
             }
@@ -657,7 +658,7 @@ namespace pfsicon
                 string displayname = anode.Attributes["displayName"].Value;
                 XmlNode node2;
 
-                node2 = system.SelectSingleNode("y:" + anode.Name + "[@displayName='" + displayname + "']", _nsmgr);
+                node2 = system.SelectSingleNode("y:" + anode.Name + "[@displayName=" + XPathLiteral(displayname) + "]", _nsmgr);
                 if (node2 == null)
                 {
                     XmlNode node = m_icondoc.ImportNode(anode, true);
@@ -732,7 +733,7 @@ namespace pfsicon
 
             XmlNode parent = SearchParent(node, m_userlib);
             string displayname = node.Attributes["displayName"].Value;
-            XmlNode oldnode = parent.SelectSingleNode("y:" + node.Name + "[@displayName='" + displayname + "']", _nsmgr);
+            XmlNode oldnode = parent.SelectSingleNode("y:" + node.Name + "[@displayName=" + XPathLiteral(displayname) + "]", _nsmgr);
             if (!delete && oldnode == null)
                 parent.AppendChild(newnode);
             else if (delete)
@@ -762,7 +763,7 @@ namespace pfsicon
             string newname = name;
             while (true)
             {
-                XmlNodeList nodes = node.ParentNode.SelectNodes("y:" + node.Name + "[@displayName='" + newname + "']", _nsmgr);
+                XmlNodeList nodes = node.ParentNode.SelectNodes("y:" + node.Name + "[@displayName=" + XPathLiteral(newname) + "]", _nsmgr);
                 if (nodes.Count == 0) break;
                 int count = 0;
                 foreach (XmlNode n in nodes)
@@ -802,6 +803,11 @@ namespace pfsicon
             InitialDefaultIcons();
         }
 
+        private static string XPathLiteral(string value)
+        {
+            return value.Contains("'") ? "\"" + value + "\"" : "'" + value + "'";
+        }
+
         private XmlNode SearchParent(XmlNode node, XmlDocument doc)
         {
             XmlNode parent = node.ParentNode;
@@ -809,7 +815,7 @@ namespace pfsicon
 
             XmlNode parent2 = SearchParent(parent, doc);
             string name = parent.Attributes["displayName"].Value;
-            XmlNode node2 = parent2.SelectSingleNode("y:" + parent.Name + "[@displayName='" + name + "']", _nsmgr);
+            XmlNode node2 = parent2.SelectSingleNode("y:" + parent.Name + "[@displayName=" + XPathLiteral(name) + "]", _nsmgr);
             if (node2 == null)
             {
                 node2 = doc.CreateElement(parent.Name, "http://localhost/pfs");

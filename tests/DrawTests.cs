@@ -90,8 +90,13 @@ public class DrawTests
         path.Begin();
         path.Box(-0.4f, 0.4f, 0f, -0.4f, 2, 1, 1);
         path.Ellipse(0.2f, 0f, 0.2f, 0.2f, 0, 1, 1312, 1);
+        path.Ellipse(-0.2f, -0.2f, 0.15f, 0.15f, 1, 1, 1312, 1);        // upper half
         path.End();
         Bitmap plain = Lib.Draw(lib, icon, 0), fill3d = Lib.Draw(lib, icon, 256), bw = Lib.Draw(lib, icon, 512);
+        Assert.Equal(Red, plain.GetPixel(25, 68).ToArgb());
+        Assert.False(Lib.Ink(plain, 25, 80, 25, 90));
+        lib.ChangeModifier(0);
+        Assert.Contains("<Path Fill=\"Black\" Data=\"M 44,75 A 19,19 0 0 0 6,75\"/>", lib.GenXaml(icon, 0, 0, new Rectangle(0, 0, 100, 100), true, 1, 1, 0, -1, null));
         Assert.False(Lib.Ink(plain, 10, 50, 30, 50));                                   // 3D box falls back to an outline
         Assert.NotEqual(fill3d.GetPixel(3, 50), fill3d.GetPixel(20, 50));          // shaded across
         Assert.Equal(Red, plain.GetPixel(75, 50).ToArgb());

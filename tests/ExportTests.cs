@@ -48,7 +48,8 @@ public class ExportTests
     public void KBaseIconsCarryTheirConnectors()
     {
         PfsIcon lib = Lib.Load(Lib.KBase, 3);
-        string xaml = lib.GenXaml(lib.SelectIcon("EQP_PUMP", "BLOCK"), 0, 0, new Rectangle(0, 0, 100, 100), false, 1, 1, 0, 0, null, new System.Collections.Generic.List<string> { "Outlet" });
+        Icon pump = lib.SelectIcon("EQP_PUMP", "BLOCK");
+        string xaml = lib.GenXaml(pump, 0, 0, new Rectangle(0, 0, 100, 100), false, 1, 1, 0, 0, null, new System.Collections.Generic.List<string> { "Outlet" });
         XmlNamespaceManager ns = new XmlNamespaceManager(new NameTable());
         ns.AddNamespace("yy", "yy");
         XmlNodeList connectors = Parse(xaml).SelectNodes("//yy:Connector", ns);
@@ -57,6 +58,8 @@ public class ExportTests
         Assert.Equal("False", connectors[0].Attributes["Occupied"].Value);
         Assert.Equal("True", connectors[1].Attributes["Occupied"].Value);
         Assert.Contains("KBaseIcon=\"true\"", xaml);
+        pump.AddIconPort("Aux", 0, 'l', -25, 0);        // an added port has no port type
+        Assert.Equal(3, Parse(lib.GenXaml(pump, 0, 0, new Rectangle(0, 0, 100, 100), false, 1, 1, 0, 0, null)).SelectNodes("//yy:Connector", ns).Count);
     }
 
     [Fact]
@@ -75,6 +78,7 @@ public class ExportTests
         Assert.Equal("black", g.SelectSingleNode("rect/@stroke").Value);
         Assert.Equal("translate(0 10) ", g.SelectSingleNode("g[line]/@transform").Value);
         Assert.Equal("", lib.SaveSvgIcon(p1, false, new System.Collections.Generic.List<string> { "Pump.P1" }));
+        Assert.Equal("<g id=\"icon.Pump.BLOCK\"></g>", lib.SaveSvgIcon(lib.SelectIcon("Pump", "BLOCK"), true, null));   // Code only
         Assert.StartsWith("<use id=\"n1:icon\" xlink:href=\"#icon.Pump.P1\" transform=\"translate(5 6) rotate(90)", lib.GenSvg(p1, 5, 6, new Rectangle(0, 0, 80, 80), true, 1, 1, 90, null, "n1"));
 
         p1.AddSvgCode(Lib.Ns);
@@ -92,16 +96,19 @@ public class ExportTests
     [Fact]
     public void SvgConverterMapsXamlShapes()
     {
-        XmlDocument doc = Parse("<Polygon Points='0,0 1,1' Fill='{Binding C}'/><Polyline Points='0,0 1,1' Stroke='Red'/>"
+        XmlDocument doc = Parse("<Polygon Points='0,0 1,1' Fill='{Binding C}'/><Polyline Points='0,0 1,1' Stroke='Red'/><Polyline Points='0,0 1,1' Stroke='Red' Fill='Blue'/>"
             + "<Rectangle Canvas.Left='1' Canvas.Top='2' Width='3' Height='4'><Rectangle.Fill><X Name='Vertical'/></Rectangle.Fill></Rectangle>"
             + "<Path Data='M 0,0'><Path.Fill><X Name='Top'/></Path.Fill></Path>"
-            + "<TextBlock FontSize='8' Text='A&amp;B'/><Viewbox Canvas.Left='1' Canvas.Top='2' Width='3' Height='4'><TextBlock>V</TextBlock></Viewbox>");
+            + "<TextBlock FontSize='8' Text='A&amp;B'/><Viewbox Canvas.Left='1' Canvas.Top='2' Width='3' Height='4'><TextBlock>V</TextBlock></Viewbox>"
+            + "<TextBlock><TextBlock.Inlines><Run>R</Run></TextBlock.Inlines></TextBlock>");
         string svg = SVGConverter.ConvElements("", doc.DocumentElement);
         Assert.Equal("<polygon points=\"0,0 1,1\" stroke=\"none\" fill=\"black\" />"
             + "<polyline points=\"0,0 1,1\" style=\"stroke:Red;\" />"
+            + "<polyline points=\"0,0 1,1\" style=\"stroke:Red;fill:Blue;\" />"
             + "<rect x=\"1\" y=\"2\" width=\"3\" height=\"4\" stroke=\"none\" fill=\"url(#linearx)\" />"
             + "<path d=\"M 0,0\" stroke=\"none\" fill=\"url(#topradial)\" />"
             + "<text x=\"0\" y=\"0\" font-size=\"8\" fill=\"black\">A&amp;B</text>"
-            + "<text x=\"1\" y=\"2\" width=\"3\" height=\"4\" fill=\"black\">V</text>", svg);
+            + "<text x=\"1\" y=\"2\" width=\"3\" height=\"4\" fill=\"black\">V</text>"
+            + "<text x=\"0\" y=\"0\" font-size=\"0\" fill=\"black\">R</text>", svg);
     }
 }

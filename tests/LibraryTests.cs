@@ -74,6 +74,7 @@ public class LibraryTests
         Assert.Equal("Pump.P1", lib.SearchDefaultIcon("Pump", false));
         Assert.Equal("", lib.SearchDefaultIcon("Mixer", true));
         lib.SetDefaultIcon("Valve", "V2");
+        lib.SetDefaultIcon("Valve", "V2");      // already the default: it stays
         Assert.Equal("Valve.V2", lib.SelectIcon("Valve", null).Name);
         Assert.Equal("Pump.P1", lib.SearchIcon(lib.IconDoc.SelectSingleNode("//*[@name='P1']")).Name);
         Assert.Null(lib.SearchIcon(lib.IconDoc.DocumentElement));

@@ -69,6 +69,23 @@ public class ScriptTests
     }
 
     [Fact]
+    public void LinesAndPolygonVerticesSetTheField()
+    {
+        Icon icon = new Icon(0);
+        ScriptPath path = new ScriptPath();
+        path.SetIcon(icon);
+        path.Begin();
+        path.moveto(-0.5f, 0.1f);
+        path.lineto(0.2f, 0.6f);
+        path.Polygon(3, 0, 0, 1);
+        path.moveto(0.7f, 0f);
+        path.lineto(0.1f, -0.3f);
+        path.lineto(0.4f, -0.1f);
+        path.End();
+        Assert.Equal(new[] { -0.5f, 0.7f, 0.6f, -0.3f }, Lib.Field(icon));
+    }
+
+    [Fact]
     public void EachPathKeepsItsOwnModifier()
     {
         PfsIcon lib = new PfsIcon();

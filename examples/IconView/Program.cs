@@ -48,6 +48,7 @@ namespace IconView
                         lib.Draw(icon, g, new Rectangle(10, 10, 180, 180), 0, 256);
                     }
                     bmp.Save(Path.Combine(outdir, modelnode.Text + ".png"), ImageFormat.Png);
+                    bmp.Dispose();
                     codemodel = modelnode.Text;
                 }
             }

@@ -329,7 +329,14 @@ namespace pfsicon
             switch (m_type)
             {
                 case 0: /* move */
+                case 1: /* line by */
+                    if (m_type == 1)
+                        CheckRange(ref xl, ref xr, ref yt, ref yb, curx, cury);
                     path.ConvCoord(m_x, m_y, out curx, out cury);
+                    if (m_type == 1 || path.m_nPolygonCounter > 0)
+                        CheckRange(ref xl, ref xr, ref yt, ref yb, curx, cury);
+                    if (path.m_nPolygonCounter > 0)
+                        path.m_nPolygonCounter--;
                     break;
                 case 10: /* box */
                 case 15:

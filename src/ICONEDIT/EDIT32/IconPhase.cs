@@ -440,7 +440,7 @@ namespace pfsicon
 			string color = "Green";
 			string str = "<yy:Connector ID=\"" + m_sName + "\" ";
 			str += "IOtype=\"" + IOtype.ToString() + "\" ";
-			str += "PortType=\"" + PortType.ToString() + "\" ";
+			str += "PortType=\"" + PortType + "\" ";
 			str += "ToolTip=\"" + m_sName + "\" ";
 			str += "Occupied=\"" + occupied.ToString() + "\" ";
 			str += "Visibility=\"Hidden\" >";
@@ -593,7 +593,7 @@ namespace pfsicon
 				y1 = iy - dx;
 				y2 = iy;
 			}
-			return new System.Drawing.Rectangle(x1, y1, x2 - x1 + 1, y2 - y1 - 1);
+			return new System.Drawing.Rectangle(x1, y1, x2 - x1 + 1, y2 - y1 + 1);
 		}
 		public void GetLocation(out float x, out float y)
 		{

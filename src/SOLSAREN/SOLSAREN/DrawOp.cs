@@ -118,6 +118,7 @@ namespace pfsicon
                     }
                     Brush brush = env.UseBrush(delta[i]);
                     g.FillPath(brush, path);
+                    path.Dispose();
                 }
             }
             else if (fillmode == 2 && m_Nvertices == 4 && m_vertexno >= 0)
@@ -820,19 +821,24 @@ namespace pfsicon
         {
             result = result + "<polyline ";
             result = result + "points=\"" + root.Attributes["Points"].Value + "\" ";
+            string style = "";
             if (root.Attributes["Stroke"] != null)
             {
                 string stroke = root.Attributes["Stroke"].Value;
                 if (!stroke.Contains("{Binding"))
                 {
-                    result = result + "style=\"stroke:" + stroke + ";\" ";
+                    style = "stroke:" + stroke + ";";
                 }
             }
 
             if (root.Attributes["Fill"] != null)
             {
-                result = result + "style=\"stroke:none;fill:"
-                    + root.Attributes["Fill"].Value + ";\" ";
+                style = (style == "" ? "stroke:none;" : style) + "fill:"
+                    + root.Attributes["Fill"].Value + ";";
+            }
+            if (style != "")
+            {
+                result = result + "style=\"" + style + "\" ";
             }
             result = result + "/>";
             return result;
@@ -1068,7 +1074,7 @@ namespace pfsicon
                             CultureInfo.InvariantCulture.NumberFormat);
                     }
                 }
-                else if (child.Name == "TextBlock.Inlines")
+                else if (child.Name == "TextBlock.Inlines" && root.Attributes["Text"] != null)
                 {
                     foreach (XmlNode inner in child.ChildNodes)
                     {
@@ -1083,6 +1089,7 @@ namespace pfsicon
             {
                 text = text.Replace("&", "&amp;");
             }
+            text = text.Replace("<", "&lt;").Replace(">", "&gt;");
 
             result = result + "<text x=\"" + x.ToString(
                 CultureInfo.InvariantCulture.NumberFormat)
@@ -1125,6 +1132,7 @@ namespace pfsicon
                 {
                     text = text.Replace("&", "&amp;");
                 }
+                text = text.Replace("<", "&lt;").Replace(">", "&gt;");
 
                 result = result + "<text x=\"" + left.ToString(
                     CultureInfo.InvariantCulture.NumberFormat) + "\" y=\""

@@ -104,6 +104,7 @@ namespace pfsicon
             String code = "";
             int repeatoffset = 0;
             int offset = 0;
+            if (m_xamlcode == null) return code;
             for (int lp = 0; lp < m_xamlcode.Length; lp++) {
                 int cnt = 1;
                 if (m_repeats[lp] != null) {
@@ -496,6 +497,8 @@ namespace pfsicon
         public void LoadXml(XmlNode root)
         {
             m_curIconPhase.Clear();
+            m_bSmartIcon = m_bXamlCode = m_bSvgCode = m_bAutoStreamIcon = false;
+            m_xamlcode = null; m_sTextCode = null; m_sSVGCode = null; m_context = null;
             XmlNamespaceManager nsmgr = new XmlNamespaceManager(root.OwnerDocument.NameTable);
             nsmgr.AddNamespace("y", "http://localhost/pfs");
 

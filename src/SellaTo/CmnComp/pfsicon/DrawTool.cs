@@ -74,6 +74,7 @@ namespace pfsicon
 			{
 				c = m_colors[color];
 			}
+			if (m_curPen != null) m_curPen.Dispose();
 			m_curPen = new System.Drawing.Pen(c);
 			m_curPenColor = color;
 			return m_curPen;
@@ -90,6 +91,7 @@ namespace pfsicon
 			{
 				c = m_colors[color];
 			}
+			if (m_curBrush != null) m_curBrush.Dispose();
 			m_curBrush = new System.Drawing.SolidBrush(c);
 			m_curBrushColor = color;
 			return m_curBrush;

@@ -36,6 +36,8 @@ namespace pfsicon
                 Brush br = env.UseBrush(m_fillcolor);
                 if (m_mode == 0 && m_mode2 == 0)
                     g.FillEllipse(br, m_ixl, m_iyt, m_ixr - m_ixl + 1, m_iyb - m_iyt + 1);
+                else
+                    g.FillPie(br, m_ixl, m_iyt, m_ixr - m_ixl + 1, m_iyb - m_iyt + 1, m_start, m_sweep);
             }
             else if (nFill == 2) // 3D or B/W (filled with gradiants)
             {
@@ -83,6 +85,12 @@ namespace pfsicon
             {
                 if (m_mode == 0 && m_mode2 == 0)
                     e += "<Ellipse Fill=\"Black\"" + " Canvas.Left=\"" + left.ToString() + "\" Canvas.Top=\"" + top.ToString() + "\" Width=\"" + width.ToString() + "\" Height=\"" + height.ToString() + "\"/>\r\n";
+                else
+                {
+                    int startX, startY, endX, endY;
+                    GetEndPoints(out startX, out startY, out endX, out endY);
+                    e += "<Path Fill=\"Black\" Data=\"M " + startX.ToString() + "," + startY.ToString() + " A " + rx.ToString() + "," + ry.ToString() + " 0 0 0 " + endX.ToString() + "," + endY.ToString() + "\"/>\r\n";
+                }
             }
             else if (nFill == 2) // 3D or B/W
             {
@@ -105,7 +113,7 @@ namespace pfsicon
                     GetAngle(out start, out sweep);
                     int startX, startY, endX, endY;
                     GetEndPoints(out startX, out startY, out endX, out endY);
-                    e += "<Path Data=\"M " + startX.ToString() + "," + startY.ToString() + " A " + rx.ToString() + "," + ry.ToString() + " " + sweep.ToString() + " 0 0 " + endX.ToString() + "," + endY.ToString() + "\">\r\n";
+                    e += "<Path Data=\"M " + startX.ToString() + "," + startY.ToString() + " A " + rx.ToString() + "," + ry.ToString() + " 0 0 0 " + endX.ToString() + "," + endY.ToString() + "\">\r\n";
                     e += "<Path.Fill><RadialGradientBrush GradientOrigin=\"0.5,0.5\" ";
                     if (m_mode == 0)
                     {
@@ -143,7 +151,7 @@ namespace pfsicon
                     int startX, startY, endX, endY;
                     GetEndPoints(out startX, out startY, out endX, out endY);
                     e += "<Path" + " Stroke=\"Black\"";
-                    e += " Data=\"M " + startX.ToString() + "," + startY.ToString() + " A " + rx.ToString() + "," + ry.ToString() + " " + sweep.ToString() + " 0 0 " + endX.ToString() + "," + endY.ToString() + "\"/>\r\n";
+                    e += " Data=\"M " + startX.ToString() + "," + startY.ToString() + " A " + rx.ToString() + "," + ry.ToString() + " 0 0 0 " + endX.ToString() + "," + endY.ToString() + "\"/>\r\n";
                 }
             }
             return e;
@@ -264,12 +272,12 @@ namespace pfsicon
                     else
                         if (m_mode2 < 0)
                         {
-                            start = 270;
+                            start = 180;
                             sweep = 90;
                         }
                         else
                         {
-                            start = 180;
+                            start = 270;
                             sweep = 90;
                         }
                 }
@@ -280,12 +288,12 @@ namespace pfsicon
                     else
                         if (m_mode2 < 0)
                         {
-                            start = 0;
+                            start = 90;
                             sweep = 90;
                         }
                         else
                         {
-                            start = 90;
+                            start = 0;
                             sweep = 90;
                         }
                 }
