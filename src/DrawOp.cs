@@ -1063,12 +1063,12 @@ namespace pfsicon
             {
                 if (child.Name == "TextBlock.RenderTransform")
                 {
-                    XmlNode transform = child.SelectSingleNode("TransformGroup/TranslateTransform");
-                    if (transform != null)
+                    XmlNode translate = child.SelectSingleNode("TransformGroup/TranslateTransform");
+                    if (translate != null)
                     {
-                        x = double.Parse(transform.Attributes["X"].Value,
+                        x = double.Parse(translate.Attributes["X"].Value,
                             CultureInfo.InvariantCulture.NumberFormat);
-                        y = double.Parse(transform.Attributes["Y"].Value,
+                        y = double.Parse(translate.Attributes["Y"].Value,
                             CultureInfo.InvariantCulture.NumberFormat) +
                             double.Parse(fontsize,
                             CultureInfo.InvariantCulture.NumberFormat);
@@ -1115,17 +1115,17 @@ namespace pfsicon
             height = double.Parse(root.Attributes["Height"].Value,
                 CultureInfo.InvariantCulture.NumberFormat);
 
-            XmlNode viewbox = root.SelectSingleNode("TextBlock");
-            if (viewbox != null)
+            XmlNode textblock = root.SelectSingleNode("TextBlock");
+            if (textblock != null)
             {
                 string text;
-                if (viewbox.Attributes["Text"] != null)
+                if (textblock.Attributes["Text"] != null)
                 {
-                    text = viewbox.Attributes["Text"].Value;
+                    text = textblock.Attributes["Text"].Value;
                 }
                 else
                 {
-                    text = viewbox.InnerText;
+                    text = textblock.InnerText;
                 }
 
                 if (text.Contains("&"))

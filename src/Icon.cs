@@ -454,28 +454,28 @@ namespace pfsicon
                 for (int lp2 = 0; lp2 < portcount; lp2++) {
                     IOPort port = m_curIconPhase.GetPort(lp2);
 
-                    dimensionnode = doc.CreateElement("Port");
+                    XmlNode portnode = doc.CreateElement("Port");
                     xmlattr = doc.CreateAttribute("name");
                     xmlattr.Value = port.PortName;
-                    dimensionnode.Attributes.Append(xmlattr);
+                    portnode.Attributes.Append(xmlattr);
                     xmlattr = doc.CreateAttribute("type");
                     xmlattr.Value = port.IOtype.ToString();
-                    dimensionnode.Attributes.Append(xmlattr);
+                    portnode.Attributes.Append(xmlattr);
                     xmlattr = doc.CreateAttribute("attrib");
                     xmlattr.Value = port.Attrib(0, true).ToString();
-                    dimensionnode.Attributes.Append(xmlattr);
+                    portnode.Attributes.Append(xmlattr);
 
                     float portx, porty;
                     port.GetLocation(out portx, out porty);
 
                     xmlattr = doc.CreateAttribute("x");
                     xmlattr.Value = portx.ToString(System.Globalization.CultureInfo.InvariantCulture.NumberFormat);
-                    dimensionnode.Attributes.Append(xmlattr);
+                    portnode.Attributes.Append(xmlattr);
                     xmlattr = doc.CreateAttribute("y");
                     xmlattr.Value = porty.ToString(System.Globalization.CultureInfo.InvariantCulture.NumberFormat);
-                    dimensionnode.Attributes.Append(xmlattr);
+                    portnode.Attributes.Append(xmlattr);
 
-                    node.AppendChild(dimensionnode);
+                    node.AppendChild(portnode);
                 }
             }
 
@@ -670,9 +670,9 @@ namespace pfsicon
 
         public void Clear()
         {
-            //clear all the icons
-            foreach (IconPhase icon in m_IconPhase) {
-                icon.Clear();
+            //clear all the phases
+            foreach (IconPhase phase in m_IconPhase) {
+                phase.Clear();
             }
         }
 

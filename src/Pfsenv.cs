@@ -96,13 +96,13 @@ namespace pfsicon
                 return;
             if (m_maxy - m_miny < 0.000000000000000000000000000001)
                 return;
-            float minx = m_maxx;
-            float maxx = m_minx;
+            float maxx = m_maxx;
+            float minx = m_minx;
             float maxy = m_maxy;
             float miny = m_miny;
-            float dx = (minx - maxx) * 0.05f;
+            float dx = (maxx - minx) * 0.05f;
             float dy = (maxy - miny) * 0.05f;
-            ZoomRegion(maxx - dx, maxy + dy, minx + dx, miny - dy, true);
+            ZoomRegion(minx - dx, maxy + dy, maxx + dx, miny - dy, true);
         }
 
         internal void ZoomRegion(float xl, float yt, float xr, float yb, bool bZoomFull)
