@@ -127,7 +127,7 @@ namespace pfsicon
                         code += "</Canvas>";
                     }
                     if (cnt > 1 && lp2 < cnt - 1) {
-                        if (m_icontype == 0)
+                        if (m_icontype == (int)pfsdefine.IconType.ICON_ICON)
                             offset -= repeatoffset;
                         else
                             offset += repeatoffset;
@@ -628,7 +628,7 @@ namespace pfsicon
                     }
                     if (un.Attributes["attrib"] != null) {
                         char attrib = un.Attributes["attrib"].Value[0];
-                        if (port.IOtype == 1) attrib = Char.ToUpper(attrib);
+                        if (port.IOtype == PfsDef.OUTPUT) attrib = Char.ToUpper(attrib);
                         port.Attribute = attrib;
                     }
                     if (un.Attributes["moniker"] != null) {
@@ -705,7 +705,7 @@ namespace pfsicon
                         else {
                             attrib = (dy > 0) ? (char)'u' : (char)'d';
                         }
-                        if (ioport.IOtype == 1) attrib = Char.ToUpper(attrib);
+                        if (ioport.IOtype == PfsDef.OUTPUT) attrib = Char.ToUpper(attrib);
                         ioport.Attribute = attrib;
                         // Arrangement of label position is important to draw streams clearly.
                         if (m_bAutoStreamIcon) {
@@ -745,10 +745,10 @@ namespace pfsicon
                     IOPort ioport = new IOPort(portName);
                     string lowerName = portName.ToLower();
                     if (lowerName.StartsWith("inlet") || lowerName.EndsWith("in")) {
-                        ioport.IOtype = 0;
+                        ioport.IOtype = PfsDef.INPUT;
                     }
                     else if (lowerName.StartsWith("outlet") || lowerName.EndsWith("out")) {
-                        ioport.IOtype = 1;
+                        ioport.IOtype = PfsDef.OUTPUT;
                     }
                     else {
                         ioport.IOtype = -1;
@@ -762,7 +762,7 @@ namespace pfsicon
                     if (angle == 180) attrib = (char)'l';
                     if (angle == 90) attrib = (char)'u';
                     if (angle == 270) attrib = (char)'d';
-                    if (ioport.IOtype == 1) attrib = Char.ToUpper(attrib);
+                    if (ioport.IOtype == PfsDef.OUTPUT) attrib = Char.ToUpper(attrib);
                     ioport.Attribute = attrib;
 
                     m_curIconPhase.AddObject(ioport);
@@ -832,7 +832,7 @@ namespace pfsicon
 
         public IOPort AddIconPort(String name, int IOtype, char attrib, double x, double y)
         {
-            if (IOtype == 1) attrib = Char.ToUpper(attrib);
+            if (IOtype == PfsDef.OUTPUT) attrib = Char.ToUpper(attrib);
             return m_curIconPhase.AddPort(name, IOtype, attrib, x, y);
         }
 

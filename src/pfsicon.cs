@@ -14,14 +14,14 @@ namespace pfsicon
         {
             m_env = new Pfsenv();
             m_models = new ArrayList();
-            IconType = 0; // Legacy
+            IconType = (int)pfsdefine.IconType.ICON_ICON; // Legacy
         }
 
         public int IconType { get; set; } // 0:Legacy 1:Hysys 3:KBase 4:ABE
 
         public bool KBaseV1Icon
         {
-            get { return (IconType == 3 && m_version == "1") ? true : false; }
+            get { return (IconType == (int)pfsdefine.IconType.ICON_KBASEICON && m_version == "1") ? true : false; }
         }
 
         public XmlDocument IconDoc { get { return m_icondoc; } }
@@ -54,7 +54,7 @@ namespace pfsicon
                 if (model.m_icons == null || model.m_icons.Count == 0) continue;
                 Icon icon = model.m_icons[0];
                 // Except for KBase, make the second icon the default if the first one is the Block icon
-                if (IconType != 3  &&
+                if (IconType != (int)pfsdefine.IconType.ICON_KBASEICON  &&
                     icon.m_sIconName == "BLOCK"  &&
                     model.m_icons.Count > 1)
                 {
@@ -108,7 +108,7 @@ namespace pfsicon
                 m_models.Clear();
                 m_icondoc = new XmlDocument();
                 m_icondoc.Load(filename);
-                int icontype = 0;
+                int icontype = (int)pfsdefine.IconType.ICON_ICON;
                 if (m_icondoc.DocumentElement.Attributes["Hysys"] != null) icontype = 1;
                 LoadXml(m_icondoc.DocumentElement, icontype);
             }
@@ -123,17 +123,17 @@ namespace pfsicon
             m_models.Clear();
             m_icondoc = new XmlDocument();
             m_icondoc.Load(reader);
-            int icontype = 0;
+            int icontype = (int)pfsdefine.IconType.ICON_ICON;
             if (m_icondoc.DocumentElement.Attributes["Hysys"] != null) icontype = 1;
             if (m_icondoc.DocumentElement.Attributes["KBase"] != null)
             {
-                icontype = 3;
+                icontype = (int)pfsdefine.IconType.ICON_KBASEICON;
                 if (m_icondoc.DocumentElement.Attributes["version"] != null) m_version = "2";
                 else m_version = "1";
             }
             else if (m_icondoc.DocumentElement.Attributes["ABE"] != null)
             {
-                icontype = 4;
+                icontype = (int)pfsdefine.IconType.ICON_ABEPROCESSICON;
             }
 
             if (userlib != null)
@@ -157,7 +157,7 @@ namespace pfsicon
             {
                 XmlDocument doc = new XmlDocument();
                 doc.LoadXml(reader.ReadToEnd());
-                LoadXml(doc.DocumentElement, 0);
+                LoadXml(doc.DocumentElement, (int)pfsdefine.IconType.ICON_ICON);
                 doc = null;
             }
         }
@@ -167,7 +167,7 @@ namespace pfsicon
             _nsmgr = new XmlNamespaceManager(root.OwnerDocument.NameTable);
             _nsmgr.AddNamespace("y", "http://localhost/pfs");
 
-            if (icontype == 3)
+            if (icontype == (int)pfsdefine.IconType.ICON_KBASEICON)
             {
                 if (root.Attributes["version"] == null)
                 {
@@ -177,7 +177,7 @@ namespace pfsicon
                 }
                 else LoadKBaseIcons(root, _nsmgr);
             }
-            else if (icontype == 4)
+            else if (icontype == (int)pfsdefine.IconType.ICON_ABEPROCESSICON)
             {
                 LoadABEIcons(root, _nsmgr);
             }
@@ -216,7 +216,7 @@ namespace pfsicon
                 string modelname = node.Attributes["name"].Value;
                 if (node.Attributes["objectType"].Value == "Edge") continue;
 
-                Model newModel = new Model(3);
+                Model newModel = new Model((int)pfsdefine.IconType.ICON_KBASEICON);
                 newModel.m_sModelName = modelname;
                 newModel.LoadXml(node);
                 m_models.Add(newModel);
@@ -242,7 +242,7 @@ namespace pfsicon
                     name = p.Attributes["name"].Value + ":" + name;
                 }
 
-                Model newModel = new Model(4);
+                Model newModel = new Model((int)pfsdefine.IconType.ICON_ABEPROCESSICON);
                 newModel.m_sModelName = name;
                 newModel.LoadXml(node);
                 m_models.Add(newModel);
@@ -326,7 +326,7 @@ namespace pfsicon
 
         public bool IsModelReadOnly(string modelname)
         {
-            if (IconType == 4) return false;
+            if (IconType == (int)pfsdefine.IconType.ICON_ABEPROCESSICON) return false;
 
             Model m = SearchModel(modelname);
             if (m == null) return true;
@@ -336,7 +336,7 @@ namespace pfsicon
         public string GetIconList(string modelname, string path)
         {
             string list = "";
-            if (IconType == 3)
+            if (IconType == (int)pfsdefine.IconType.ICON_KBASEICON)
             {
                 if (m_version == "1")
                 {
