@@ -109,8 +109,6 @@ namespace pfsicon
                 }
                 else
                 {
-                    int start, sweep;
-                    GetAngle(out start, out sweep);
                     int startX, startY, endX, endY;
                     GetEndPoints(out startX, out startY, out endX, out endY);
                     e += "<Path Data=\"M " + startX.ToString() + "," + startY.ToString() + " A " + rx.ToString() + "," + ry.ToString() + " 0 0 0 " + endX.ToString() + "," + endY.ToString() + "\">\r\n";
@@ -146,8 +144,6 @@ namespace pfsicon
                     e += "<Ellipse" + " Stroke=\"Black\" Canvas.Left=\"" + left.ToString() + "\" Canvas.Top=\"" + top.ToString() + "\" Width=\"" + width.ToString() + "\" Height=\"" + height.ToString() + "\"/>\r\n";
                 else
                 {
-                    int start, sweep;
-                    GetAngle(out start, out sweep);
                     int startX, startY, endX, endY;
                     GetEndPoints(out startX, out startY, out endX, out endY);
                     e += "<Path" + " Stroke=\"Black\"";
@@ -161,7 +157,7 @@ namespace pfsicon
         {
             if ((mode > 0) && modifier > 0)
             {
-                mode = (int)convmode[(mode-1)][modifier-1]  - (int)'0';
+                mode = convmode[mode - 1][modifier - 1] - '0';
             }
             m_mode = 0;
             m_mode2 = 0;

@@ -632,8 +632,7 @@ namespace pfsicon
                         port.Attribute = attrib;
                     }
                     if (un.Attributes["moniker"] != null) {
-                        String moniker = un.Attributes["moniker"].Value;
-                        port.Moniker = moniker;
+                        port.Moniker = un.Attributes["moniker"].Value;
                     }
                     float x = float.Parse(un.Attributes["x"].Value, System.Globalization.CultureInfo.InvariantCulture.NumberFormat);
                     bool nodraw = x > 1E+10;
@@ -700,10 +699,10 @@ namespace pfsicon
                         int dy = int.Parse(port.Attributes["dy"].Value);
                         char attrib;
                         if (dy == 0) {
-                            attrib = (dx > 0) ? (char)'r' : (char)'l';
+                            attrib = (dx > 0) ? 'r' : 'l';
                         }
                         else {
-                            attrib = (dy > 0) ? (char)'u' : (char)'d';
+                            attrib = (dy > 0) ? 'u' : 'd';
                         }
                         if (ioport.IOtype == PfsDef.OUTPUT) attrib = Char.ToUpper(attrib);
                         ioport.Attribute = attrib;
@@ -758,10 +757,10 @@ namespace pfsicon
                     float y = float.Parse(port.Attributes["y"].Value, System.Globalization.CultureInfo.InvariantCulture.NumberFormat) * -0.01f;
                     ioport.At(x, y);
                     char attrib = ' ';
-                    if (angle == 0) attrib = (char)'r';
-                    if (angle == 180) attrib = (char)'l';
-                    if (angle == 90) attrib = (char)'u';
-                    if (angle == 270) attrib = (char)'d';
+                    if (angle == 0) attrib = 'r';
+                    if (angle == 180) attrib = 'l';
+                    if (angle == 90) attrib = 'u';
+                    if (angle == 270) attrib = 'd';
                     if (ioport.IOtype == PfsDef.OUTPUT) attrib = Char.ToUpper(attrib);
                     ioport.Attribute = attrib;
 
@@ -838,7 +837,6 @@ namespace pfsicon
 
         private String ConvToSvg(String currentxaml)
         {
-            String code = "";
             XmlDocument doc = new XmlDocument();
             if (m_bSmartIcon && !String.IsNullOrEmpty(currentxaml)) {
                 doc.LoadXml("<root>" + currentxaml + "</root>");
@@ -847,8 +845,7 @@ namespace pfsicon
                 doc.LoadXml("<root>" + XamlCode(1) + "</root>");
             }
 
-            code = SVGConverter.ConvElements(code, doc.DocumentElement);
-            return code;
+            return SVGConverter.ConvElements("", doc.DocumentElement);
         }
     }
 }

@@ -14,7 +14,7 @@ namespace pfsicon
         public PathElem()
         {
             m_type = 0;
-            m_x = m_y = m_x1 = m_y1 = m_x2 = m_y2 = m_x3 = m_y3 = (float)0.0;
+            m_x = m_y = m_x1 = m_y1 = m_x2 = m_y2 = m_x3 = m_y3 = 0.0f;
             m_fillmode = 0; m_color = 0; m_fillcolor = 0;
             m_linetype = 0;
         }

@@ -115,8 +115,7 @@ namespace pfsicon
                                                  // ratio<dywin; then adjust in x coordinates
             if (ratio > dywin)
             {
-                float newscale = m_scale * (yt - yb) / (m_yt - m_yb);
-                m_scale = newscale;
+                m_scale = m_scale * (yt - yb) / (m_yt - m_yb);
                 m_yt = yt; m_yb = yb;
                 float dx = (yt - yb) / dywin * 0.5f;
                 m_xl = (xl + xr) * 0.5f - dx;
@@ -124,8 +123,7 @@ namespace pfsicon
             }
             else
             {
-                float newscale = m_scale * (xr - xl) / (m_xr - m_xl);
-                m_scale = newscale;
+                m_scale = m_scale * (xr - xl) / (m_xr - m_xl);
                 m_xl = xl;
                 m_xr = xr;
                 float dy = (xr - xl) * dywin * 0.5f;

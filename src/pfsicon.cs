@@ -21,7 +21,7 @@ namespace pfsicon
 
         public bool KBaseV1Icon
         {
-            get { return (IconType == (int)pfsdefine.IconType.ICON_KBASEICON && m_version == "1") ? true : false; }
+            get { return IconType == (int)pfsdefine.IconType.ICON_KBASEICON && m_version == "1"; }
         }
 
         public XmlDocument IconDoc { get { return m_icondoc; } }
@@ -158,7 +158,6 @@ namespace pfsicon
                 XmlDocument doc = new XmlDocument();
                 doc.LoadXml(reader.ReadToEnd());
                 LoadXml(doc.DocumentElement, (int)pfsdefine.IconType.ICON_ICON);
-                doc = null;
             }
         }
 
@@ -262,7 +261,7 @@ namespace pfsicon
             XmlDocument doc = new XmlDocument();
             doc.LoadXml("<IconLibrary></IconLibrary>");
             GenXml(doc, doc.DocumentElement, bXamlMode);
-            if (doc != null) doc.Save(filename);
+            doc.Save(filename);
         }
 
         public void GenXml(XmlDocument doc, XmlNode rootNode, bool bXamlMode)
